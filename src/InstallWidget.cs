@@ -66,6 +66,24 @@ namespace CynoLix
         private string _currentRunMode { get; set; }
         private int _codeReuslt { get; set; }
 
+        public InstallWidget(string[] args)
+        {
+            InstallBtn = new OkButton() { Content = "立即安装", Width = 200, Height = 40, FontSize = 18, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(0, 8, 0, 0) };
+            SelectBtn = new DialogButton() { Content = "更改目录", Padding = new Thickness(8, 2, 8, 2), Margin = new Thickness(8, 0, 8, 0) };
+            AgreementBlock = new TextBlock() { VerticalAlignment = VerticalAlignment.Center };
+            MainTab = new TabControl() { BorderThickness = new Thickness(0), Padding = new Thickness(0) };
+            showSelectBlock = new TextBlock() { VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis };
+            InstallBar = new ProgressBar() { Maximum = 100, Height = 16, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(40, 0, 40, 0) };
+            InstallProgressLab = new Label() { Content = "正在安装......0%", HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 50, 0, 0) };
+            AutoStartCheck = new CheckBox() { Content = "开机自动启动", IsChecked = true, Padding = new Thickness(8, 1, 0, 0), Margin = new Thickness(0, 0, 0, 8), IsTabStop = false };
+            MainGrid = new Grid();
+            InstallTimer = new System.Timers.Timer(500);
+
+            InitTheme();
+            InitData(args);
+            InitLayout();
+        }
+
         /// <summary>
         /// Replaces the whole application resource set rather than merging into it, so any brush,
         /// font or drawing key used later (BrushKeys, FontKeys, "DrawingGroup.*") must come from

@@ -40,7 +40,7 @@ namespace CynoLix
             {
                 if (cmdArgs["RunMode"] == "RunUpdate")//升级调用
                 {
-                    mainWindow.Content = new UpdateLayout(args);
+                    mainWindow.Content = cmdArgs.ContainsKey("SilentUpdate") ? new PrivotecAutoUpdateLayout(args) : new UpdateLayout(args);
                 }
                 else
                 {

@@ -50,6 +50,36 @@ namespace CynoLix
 
         #endregion
 
+        public UpdateLayout(string[] args)
+        {
+            _mainTab = new TabControl
+            {
+                BorderThickness = new Thickness(0),
+                Padding = new Thickness(0),
+            };
+            _mainGrid = new Grid();
+            // The label sits on the bar, so its text uses the DataWhite brush.
+            _updateProgressBar = new ProgressBar
+            {
+                Maximum = 100,
+                Height = 20,
+                VerticalAlignment = VerticalAlignment.Bottom,
+                Margin = new Thickness(24, 0, 24, 20),
+            };
+            _updateProgressLab = new TextBlock
+            {
+                Text = "正在更新......0%",
+                HorizontalAlignment = HorizontalAlignment.Center,
+                VerticalAlignment = VerticalAlignment.Bottom,
+                Margin = new Thickness(0, 0, 0, 22),
+            };
+            _updateTime = new System.Timers.Timer(500);
+
+            InitTheme();
+            InitData(args);
+            InitLayou();
+            Loaded += UpdateLayout_Loaded;
+        }
 
         #region UI
         private async void UpdateLayout_Loaded(object sender, RoutedEventArgs e)
