@@ -245,10 +245,10 @@ namespace CynoLix
             var checkdock = new DockPanel() { HorizontalAlignment = HorizontalAlignment.Stretch, Margin = new Thickness(0, 0, 16, 0) };
             checkdock.LastChildFill = false;
             CheckBox checkitem = new CheckBox() { IsChecked = true, Padding = new Thickness(8, 1, 0, 0), Content = "阅读并同意", Margin = new Thickness(0, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center, IsTabStop = false };
-            // The default target is the system drive plus the product's relative default path, for
-            // example "C:" + "Foo\Bar" gives "C:Foo\Bar" through Path.Combine, because the
-            // expanded value has no trailing separator.
-            var systemdrivestr = Environment.ExpandEnvironmentVariables("%systemdrive%");
+            // The default target is the system drive's root plus the product's relative default
+            // path, for example "C:\" + "Foo\Bar" gives "C:\Foo\Bar"; the expanded value has no
+            // trailing separator, so one is added.
+            var systemdrivestr = Environment.ExpandEnvironmentVariables("%systemdrive%") + @"\";
             showSelectBlock.Text = System.IO.Path.Combine(systemdrivestr, ProductInfo.Current.DefaultInstallPath);
 
             // When no licence URL is configured, the agreement controls are collapsed and the
@@ -372,7 +372,7 @@ namespace CynoLix
         {
             string dirveName = Environment.ExpandEnvironmentVariables("%systemdrive%");
             string systempath = dirveName + @"\Program Files";
-            string defaultInstallPath = Path.Combine(dirveName, ProductInfo.Current.DefaultInstallPath);
+            string defaultInstallPath = Path.Combine(dirveName + @"\", ProductInfo.Current.DefaultInstallPath);
 
             // Substring test on the text, so any path containing "C:\Program Files" (including
             // "Program Files (x86)") triggers the prompt.
