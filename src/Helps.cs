@@ -56,7 +56,7 @@ namespace CynoLix
         {
             if (IsUnsafeCommandArgument(source_file))
                 return false;
-            string command = string.Format("del \"{0}\" /s /q", source_file);
+            string command = string.Format("del \"{0}\" /q", source_file);
             return ExecuteCommand(command);
         }
 
@@ -100,7 +100,7 @@ namespace CynoLix
             start_info.Arguments = "/c " + full_command;
             start_info.CreateNoWindow = true;
             System.Console.WriteLine("PrivotecAdmin > " + full_command);
-            System.Diagnostics.Process prcs = System.Diagnostics.Process.Start(start_info);
+            using System.Diagnostics.Process prcs = System.Diagnostics.Process.Start(start_info);
             prcs.WaitForExit();
 
             if (prcs.ExitCode != 0)
@@ -126,7 +126,7 @@ namespace CynoLix
                 index++;
             }
 
-            System.Diagnostics.Process prcs = System.Diagnostics.Process.Start(start_info);
+            using System.Diagnostics.Process prcs = System.Diagnostics.Process.Start(start_info);
             prcs.WaitForExit();
             OutPut($"7z.exe 解压退出码 ExitCode={prcs.ExitCode}");
             if (prcs.ExitCode != 0)
@@ -140,8 +140,8 @@ namespace CynoLix
             try
             {
                 var dirInfo = new DirectoryInfo(foldPath);
-                var dirSecurity = new System.Security.AccessControl.DirectorySecurity();
-                dirSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule("Everyone", System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow));
+                var dirSecurity = dirInfo.GetAccessControl();
+                dirSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinUsersSid, null), System.Security.AccessControl.FileSystemRights.Modify, System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow));
                 dirInfo.SetAccessControl(dirSecurity);
             }
             catch (System.Exception ex)
@@ -319,7 +319,7 @@ namespace CynoLix
             string exceptionAddress = "ExceptionAddress:LR";
 
             var proc = System.Diagnostics.Process.GetCurrentProcess();
-            var perfCounter = new System.Diagnostics.PerformanceCounter("Process",
+            using var perfCounter = new System.Diagnostics.PerformanceCounter("Process",
                 "Working Set - Private",
                proc.ProcessName);
             long memSize = perfCounter.RawValue / 1024 / 1024;
@@ -370,7 +370,7 @@ namespace CynoLix
                 + moduleName + "] [{\"code\":\"" + codeResult + "\",\"filever\":\"" + GetExeVersion()
                 + "\",\"flags\":\"1\",\"" + "kind\":\"CLIENT\",\"message\":\""
                 + GetMacAddress() + "\",\"name\":\"" + Environment.MachineName
-                + "\",\"output_0\":[\"" + loggerString + "\"],\"parent_span_id\":\"\",\"result\":\"N\",\"rt\":\"0\",\"span_id\":\"0\",\"subname\":\"0.00\","
+                + "\",\"output_0\":[\"" + System.Text.Json.JsonEncodedText.Encode(loggerString ?? "").Value + "\"],\"parent_span_id\":\"\",\"result\":\"N\",\"rt\":\"0\",\"span_id\":\"0\",\"subname\":\"0.00\","
                 + "\"user_id\":\"" + userId + "\","
                 + "\"ver\":\"1.1\"}]\n";
 
@@ -567,7 +567,7 @@ namespace CynoLix
                 {
                     var output = DateTime.Now.ToString("[yyyy-MM-dd HH:mmm:ss,fff] - ");
                     _defaultWriter.Write(output);
-                    _defaultWriter.WriteLine(format, args);
+                    _defaultWriter.WriteLine(args.Length == 0 ? format : string.Format(format, args));
                     _defaultWriter.Flush();
                     LoggerStr.Append(output + format + "\r\n");
                 }
@@ -591,8 +591,10 @@ namespace CynoLix
             {
                 if (File.Exists(filePath))
                 {
-                    StreamReader reader = new StreamReader(filePath, Encoding.GetEncoding("GB2312"));
-                    str = reader.ReadToEnd();
+                    using (StreamReader reader = new StreamReader(filePath, Encoding.GetEncoding("GB2312")))
+                    {
+                        str = reader.ReadToEnd();
+                    }
                 }
             }
             catch
@@ -738,7 +740,7 @@ namespace CynoLix
             }
             try
             {
-                if (string.IsNullOrEmpty(excludeFolderName))
+                if (!string.IsNullOrEmpty(excludeFolderName))
                 {
                     foreach (var file in Directory.GetFiles(targetDir))
                     {

@@ -399,8 +399,8 @@ namespace CynoLix
 
             Helps.OutPut("systempath=" + systempath);
 
-            // StartInstallAsync returns true both on success and when the user is turned away for
-            // a running process or a locked folder, so those cases are reported as success below.
+            // StartInstallAsync returns false when the user is turned away for a running process
+            // or a locked folder, so those cases are reported as failures below.
             var installResult = await this.StartInstallAsync();
             if (!installResult)
             {
@@ -428,8 +428,8 @@ namespace CynoLix
             Helps.OutPut("进入 StartInstallAsync");
             try
             {
-                // Handler is added on each call, so a repeated attempt would tick the bar twice
-                // per interval.
+                // The handler is removed first, so a repeated attempt still ticks once per interval.
+                InstallTimer.Elapsed -= InstallTimer_Elapsed;
                 InstallTimer.Elapsed += InstallTimer_Elapsed;
                 InstallTimer.Start();
 
@@ -449,8 +449,9 @@ namespace CynoLix
                 {
                     string msg = $"安装目录已有相关程序”{runingFilePath}“正在运行，本次无法安装，请先关闭相应的进程再重试！";
                     Helps.OutPut(msg);
+                    InstallTimer.Stop();
                     new PrivotecMessageBox("安装向导", msg).ShowDialog();
-                    return true;
+                    return false;
                 }
 
                 var installDir = new DirectoryInfo(UserInstallPath);
@@ -465,8 +466,9 @@ namespace CynoLix
                 {
                     string msg = "安装目录\"" + UserInstallPath + "\"被其它应用占用，本次无法安装，请解除目录占用、或者重启系统后再重新安装！";
                     Helps.OutPut(msg);
+                    InstallTimer.Stop();
                     new PrivotecMessageBox("安装向导", msg).ShowDialog();
-                    return true;
+                    return false;
                 }
 
                 this.MainTab.SelectedIndex++;
@@ -491,9 +493,10 @@ namespace CynoLix
                 {
                     InstallTimer.Stop();
                     new PrivotecMessageBox("安装向导", $"解压失败，本次安装失败！").ShowDialog();
-                    // Shutdown does not stop this method, so execution continues into MoveData and
-                    // later steps until the dispatcher exits.
+                    // Shutdown does not stop this method, so it returns here and skips MoveData
+                    // and the later steps.
                     Application.Current.Shutdown();
+                    return false;
                 }
 
                 MoveData(UserInstallPath, backupInstallPath);
@@ -661,9 +664,9 @@ namespace CynoLix
                         continue;
                     }
 
-                    // Plain substring matches, so a sibling folder such as "...\bin2" or a path
-                    // differing only in case can also be counted as a match.
-                    if (filePath.Contains(binPath) || filePath.Contains(cachePath) || filePath.Contains(transactionPath))
+                    // Each folder is matched with its trailing separator, so a sibling folder such as
+                    // "...\bin2" is not counted; the match is case-sensitive.
+                    if (filePath.Contains(binPath + @"\") || filePath.Contains(cachePath + @"\") || filePath.Contains(transactionPath + @"\"))
                     {
                         processList.Add(process);
                         if (filePath.Contains(HAPP_NAME))
@@ -835,8 +838,8 @@ namespace CynoLix
                 // false is returned.
                 var software = Registry.LocalMachine;
                 var regPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + Keyname;
-                software.CreateSubKey(regPath);
-                var newSubKey = software.OpenSubKey(regPath, true);
+                software.CreateSubKey(regPath).Close();
+                using var newSubKey = software.OpenSubKey(regPath, true);
                 newSubKey.SetValue("DisplayName", Keyname);
                 newSubKey.SetValue("DisplayVersion", Helps.GetExeVersion());
                 newSubKey.SetValue("DisplayIcon", System.IO.Path.Combine(binPath, @"happ.exe"));

@@ -137,8 +137,8 @@ namespace CynoLix
                 {
                     Helps.OutPut("本次升级失败");
                     SendMaiDian(UpdateStatues.Failed);
-                    // Not awaited: the mail may still be in flight when Shutdown runs.
-                    SendErrorReportAsync();
+                    // Awaited, so the mail is sent or timed out before Shutdown runs.
+                    await SendErrorReportAsync();
                 }
                 await SendToElk();
             }
@@ -253,8 +253,8 @@ namespace CynoLix
             // folder exist; existing files in the package are not overwritten.
             if (Directory.Exists(userTransactionDir) && Directory.Exists(transactionDir))
             {
-                Helps.DirctoryCopyOverWrite_False(userTransactionDir, transactionDir);
-                Helps.OutPut($"迁移交易数据result={{result}}");
+                bool result = Helps.DirctoryCopyOverWrite_False(userTransactionDir, transactionDir);
+                Helps.OutPut($"迁移交易数据result={result}");
             }
             else
             {
@@ -474,7 +474,7 @@ namespace CynoLix
             {
                 try
                 {
-                    if (process.MainModule.FileName.Contains(Installpath)
+                    if (process.MainModule.FileName.Contains(Installpath + @"\")
                         && !process.MainModule.FileName.Contains(excludepath)
                         )
                     {
@@ -570,7 +570,7 @@ namespace CynoLix
         /// <summary>
         /// 向邮箱发送邮箱
         /// </summary>
-        private async void SendErrorReportAsync()
+        private async Task SendErrorReportAsync()
         {
             string curVersion = Helps.GetExeVersion();
             // Reads UpdateLogger.txt, not the UpdateLoggerC#.txt this class writes, and appends it

@@ -81,7 +81,7 @@ namespace CynoLix
             e.Handled = true;
             if (e.Exception != null)
             {
-                Helps.OutPut($"{e}");
+                Helps.OutPut(e.Exception.ToString());
             }
         }
 

@@ -57,8 +57,8 @@ namespace CynoLix
                 // "false" in any case, not "1".
                 IsUpdate = bool.Parse(isup);
                 ForceUpdate = bool.Parse(forceup);
-                // Parsed with the current culture's decimal separator.
-                UpdateSize = double.Parse(size);
+                // Parsed with "." as the decimal separator, whatever the machine's culture.
+                UpdateSize = double.Parse(size, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {

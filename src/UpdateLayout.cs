@@ -808,7 +808,7 @@ new System.Diagnostics.ProcessStartInfo(path);
             Helps.OutPut("userInstallDir=" + userInstallDir);
 
             string runfilepath = string.Empty;
-            // Kills every process whose main module path contains the install path, so files under
+            // Kills every process whose main module lies under the install folder, so files under
             // bin and transaction are not locked during the moves. After 1.5 s it scans and kills
             // again. The second result is not used.
             if (IsRunHapp(userInstallDir, ref runfilepath))
@@ -1030,7 +1030,7 @@ new System.Diagnostics.ProcessStartInfo(path);
             {
                 try
                 {
-                    if (Process.MainModule.FileName.Contains(Installpath))
+                    if (Process.MainModule.FileName.Contains(Installpath + @"\"))
                     {
                         filePath = Process.MainModule.FileName;
                         Helps.OutPut("杀死进程 Process=" + Process.MainModule.FileName);

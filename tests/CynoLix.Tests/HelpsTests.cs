@@ -87,6 +87,23 @@ namespace CynoLix.Tests
         }
 
         [Fact]
+        public void DeleteDirectoryKeepsOnlyTheExcludedFolder()
+        {
+            string target = Path.Combine(_root, "install");
+            Write("install/happ.exe", "x");
+            Write("install/bin/a.dll", "x");
+            Write("install/users/u.xml", "user");
+
+            Helps.DeleteDirectory(target, "users");
+
+            Assert.Equal(new[] { Path.Combine(target, "users") }, Directory.GetFileSystemEntries(target));
+            Assert.Equal("user", File.ReadAllText(Path.Combine(target, "users", "u.xml")));
+
+            Helps.DeleteDirectory(target);
+            Assert.False(Directory.Exists(target));
+        }
+
+        [Fact]
         public void ExecuteCommandReportsTheExitCode()
         {
             Assert.True(Helps.ExecuteCommand("dotnet", _root, new List<string> { "--version" }));
