@@ -18,9 +18,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using Microsoft.Win32;
 using CynoLix.Properties;
-using FileFolderDialog = System.Windows.Forms.FolderBrowserDialog;
 using Image = System.Windows.Controls.Image;
-using ImageIO = System.IO.File;
 using Path = System.IO.Path;
 using Application = System.Windows.Application;
 
@@ -133,7 +131,7 @@ namespace CynoLix
                 var file = this._cmdArgs["InstallPackageFilePath"];
                 // The size and MD5 are logged only when the package file exists; otherwise just
                 // the raw path is logged, so the log still shows what was passed.
-                if (ImageIO.Exists(file))
+                if (File.Exists(file))
                 {
                     var fMD5 = Helps.GetMD5FromFile(file);
                     Helps.OutPut($"InstallPackageFilePath={file},size={new FileInfo(file).Length}B,md5={fMD5}");
@@ -690,7 +688,7 @@ namespace CynoLix
         /// <param name="e"></param>
         private void SelectBtn_Click(object sender, RoutedEventArgs e)
         {
-            var dialog = new FileFolderDialog();
+            var dialog = new System.Windows.Forms.FolderBrowserDialog();
 
             // Strips the product subfolder so the picker opens on its parent; the chosen folder
             // then gets the product subfolder appended again, which keeps installs inside a
@@ -740,7 +738,7 @@ namespace CynoLix
             // autostart command. The process exits whether or not the launch happened.
             string binpath = this.showSelectBlock.Text + "\\bin\\";
             string processfilepath = binpath + HAPP_NAME;
-            if (processfilepath.Length > 0 && ImageIO.Exists(processfilepath))
+            if (processfilepath.Length > 0 && File.Exists(processfilepath))
             {
                 Helps.OutPut("StartBtn_Click=" + processfilepath);
                 Process.Start(new ProcessStartInfo(processfilepath) { WorkingDirectory = binpath });
@@ -892,10 +890,10 @@ namespace CynoLix
                 string installZipPath = Path.Combine(_pparentDir, "install.7z");
                 string binZipPath = Path.Combine(_pparentDir, ProductInfo.Current.SystemCoreFolderName + ".7z");
                 Helps.OutPut("_pparentDir=" + _pparentDir);
-                bool is7zExists = ImageIO.Exists(un7zfilePath);
-                bool is7zDllExists = ImageIO.Exists(un7zDllPath);
-                bool isInstallZipExists = ImageIO.Exists(installZipPath);
-                bool isbinZipExists = ImageIO.Exists(binZipPath);
+                bool is7zExists = File.Exists(un7zfilePath);
+                bool is7zDllExists = File.Exists(un7zDllPath);
+                bool isInstallZipExists = File.Exists(installZipPath);
+                bool isbinZipExists = File.Exists(binZipPath);
                 Helps.OutPut($"7z.exe filePath={un7zfilePath},isExists={is7zExists}");
                 if (is7zExists)
                 {
