@@ -30,7 +30,7 @@ namespace CynoLix
 
         static SmtpClient smtp_client { get; } = new SmtpClient("mail.bugreport.example");
 
-        public static NetworkInterface[] CurrentNetworkInterfaces2
+        public static NetworkInterface[] CurrentNetworkInterfaces
         {
             get;
             set;
@@ -461,11 +461,11 @@ namespace CynoLix
         {
             try
             {
-                if (CurrentNetworkInterfaces2 == null)
+                if (CurrentNetworkInterfaces == null)
                 {
-                    CurrentNetworkInterfaces2 = NetworkInterface.GetAllNetworkInterfaces();
+                    CurrentNetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
                 }
-                NetworkInterface[] networkInterface = CurrentNetworkInterfaces2;
+                NetworkInterface[] networkInterface = CurrentNetworkInterfaces;
                 string macAddress = string.Empty;
 
                 if (networkInterface.Length != 0)

@@ -563,12 +563,12 @@ namespace CynoLix
 
                 if (ProductInfo.Current.ProductId == "PrivotecB2C")
                 {
-                    DateTime now1 = DateTime.Now;
+                    DateTime now = DateTime.Now;
                     HttpClient client = new HttpClient();
-                    string url1 = "http://stat.example/q?ts=" + now1.ToString() + "&ld=client&id=YOUR_STAT_ID";
+                    string url = "http://stat.example/q?ts=" + now.ToString() + "&ld=client&id=YOUR_STAT_ID";
                     // Fire-and-forget: the task is neither awaited nor observed, so a failure
                     // never affects the result.
-                    client.GetAsync(url1);
+                    client.GetAsync(url);
                 }
 
                 this.MainTab.SelectedIndex++;
@@ -882,14 +882,14 @@ namespace CynoLix
             try
             {
                 CreateDirectory(InstallPath);
-                string _pparentDir = Directory.GetParent(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).FullName)
+                string parentParentDir = Directory.GetParent(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).FullName)
                     .FullName;
 
-                string un7zfilePath = Path.Combine(_pparentDir ?? "", "7z.exe");
-                string un7zDllPath = Path.Combine(_pparentDir ?? "", "7z.dll");
-                string installZipPath = Path.Combine(_pparentDir, "install.7z");
-                string binZipPath = Path.Combine(_pparentDir, ProductInfo.Current.SystemCoreFolderName + ".7z");
-                Helps.OutPut("_pparentDir=" + _pparentDir);
+                string un7zfilePath = Path.Combine(parentParentDir ?? "", "7z.exe");
+                string un7zDllPath = Path.Combine(parentParentDir ?? "", "7z.dll");
+                string installZipPath = Path.Combine(parentParentDir, "install.7z");
+                string binZipPath = Path.Combine(parentParentDir, ProductInfo.Current.SystemCoreFolderName + ".7z");
+                Helps.OutPut("_pparentDir=" + parentParentDir);
                 bool is7zExists = File.Exists(un7zfilePath);
                 bool is7zDllExists = File.Exists(un7zDllPath);
                 bool isInstallZipExists = File.Exists(installZipPath);
@@ -916,15 +916,15 @@ namespace CynoLix
                 }
 
                 // 解压install.7z文件到安装目录
-                bool installUn7zResult = Helps.ExecuteCommand(un7zfilePath, _pparentDir, new List<string> { "x", "-y", installZipPath ?? "", "-o" + InstallPath});
+                bool installUn7zResult = Helps.ExecuteCommand(un7zfilePath, parentParentDir, new List<string> { "x", "-y", installZipPath ?? "", "-o" + InstallPath});
 
                 // 解压核心包到安装目录/bin
-                bool patchUn7zResult = Helps.ExecuteCommand(un7zfilePath, _pparentDir, new List<string> { "x", "-y", binZipPath ?? "", "-o" + Path.Combine(InstallPath, BIN_NAME)});
+                bool coreUn7zResult = Helps.ExecuteCommand(un7zfilePath, parentParentDir, new List<string> { "x", "-y", binZipPath ?? "", "-o" + Path.Combine(InstallPath, BIN_NAME)});
                 // The outcome of the "red" copy is logged but does not count toward the result.
-                bool redCopyResult = Helps.CopyDirectory(Path.Combine(_pparentDir, "red"), Path.Combine(InstallPath, BIN_NAME ,"red"));
-                Helps.OutPut($"installUn7zResult={installUn7zResult}***coreUn7zResult={patchUn7zResult}***redCopyResult={redCopyResult}");
+                bool redCopyResult = Helps.CopyDirectory(Path.Combine(parentParentDir, "red"), Path.Combine(InstallPath, BIN_NAME ,"red"));
+                Helps.OutPut($"installUn7zResult={installUn7zResult}***coreUn7zResult={coreUn7zResult}***redCopyResult={redCopyResult}");
 
-                result = installUn7zResult && patchUn7zResult;
+                result = installUn7zResult && coreUn7zResult;
             }
             catch (Exception e)
             {

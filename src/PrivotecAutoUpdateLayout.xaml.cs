@@ -468,7 +468,7 @@ namespace CynoLix
         private bool IsRunHapp(string Installpath, ref string filePath, string excludepath)
         {
             Helps.OutPut($"检测安装目录Installpath={Installpath} 是否有进程运行, excludePath=" + excludepath);
-            bool BoolRun = false;
+            bool isRun = false;
             Process[] processes = Process.GetProcesses();
             foreach (Process process in processes)
             {
@@ -481,12 +481,12 @@ namespace CynoLix
                         filePath = process.MainModule.FileName;
                         Helps.OutPut("杀死进程 Process=" + process.MainModule.FileName);
                         process.Kill();
-                        BoolRun = true;
+                        isRun = true;
                     }
                 }
                 catch { }
             }
-            return BoolRun;
+            return isRun;
         }
         #endregion
 

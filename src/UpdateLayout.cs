@@ -36,7 +36,7 @@ namespace CynoLix
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, so UI updates go through the
         /// Dispatcher.
         /// </summary>
-        private System.Timers.Timer _updateTime;//模拟加载进度条
+        private System.Timers.Timer _updateTimer;//模拟加载进度条
         private CommandLineArgs _cmdArgs;//传入参数
         /// <summary>
         /// Shared by the timer callback and the completion loop. It ranges from 0 to 101.
@@ -73,7 +73,7 @@ namespace CynoLix
                 VerticalAlignment = VerticalAlignment.Bottom,
                 Margin = new Thickness(0, 0, 0, 22),
             };
-            _updateTime = new System.Timers.Timer(500);
+            _updateTimer = new System.Timers.Timer(500);
 
             InitTheme();
             InitData(args);
@@ -118,8 +118,8 @@ namespace CynoLix
             }
 
             _cmdArgs = new CommandLineArgs(args);
-            // _updateTime must already be constructed before InitData runs.
-            _updateTime.Elapsed += new ElapsedEventHandler(UpdateTimer_Elapsed);
+            // _updateTimer must already be constructed before InitData runs.
+            _updateTimer.Elapsed += new ElapsedEventHandler(UpdateTimer_Elapsed);
             _userBinDir = _cmdArgs["UserBinDir"];
             // The install folder is the parent of UserBinDir, and transaction is next to bin. For
             // example, C:\App\bin gives C:\App\transaction.
@@ -555,7 +555,7 @@ new System.Diagnostics.ProcessStartInfo(path);
             {
                 // Stopped here as well because UpdateAsync returns early on an extraction failure
                 // without stopping the timer.
-                _updateTime.Stop();
+                _updateTimer.Stop();
                 ShowWindowInTaskbar(true);
                 _closeBtn.Visibility = Visibility.Visible;
 
@@ -586,7 +586,7 @@ new System.Diagnostics.ProcessStartInfo(path);
         private async Task<bool> UpdateAsync(string userBinDir, string userTransactionDir)
         {
             var updateResult = false;
-            _updateTime.Start();
+            _updateTimer.Start();
             await Task.Run(async () =>
             {
                 Helps.OutPut("*******开始解压*******");
@@ -647,7 +647,7 @@ new System.Diagnostics.ProcessStartInfo(path);
                 // The timer is stopped first so it and the loop below do not both advance
                 // percentage. The loop fills the bar in 10 ms steps and ends at 101. From 40, that
                 // is 61 steps, about 0.6 s.
-                _updateTime.Stop();
+                _updateTimer.Stop();
                 if (updateResult)
                 {
                     //之前的线程忙，而进度条没有拉完，拉不完，导致这个循环没跳出来
@@ -708,13 +708,13 @@ new System.Diagnostics.ProcessStartInfo(path);
                 Helps.OutPut($"MoveUsersResult={MoveUsersResult}");
             }
 
-            string fileyk = Path.Combine(backupDir, "bin", "channel_info.xml");
-            string filefure = Path.Combine(userBinDir, "channel_info.xml");
+            string channelInfoFrom = Path.Combine(backupDir, "bin", "channel_info.xml");
+            string channelInfoTo = Path.Combine(userBinDir, "channel_info.xml");
 
-            if (File.Exists(fileyk))
+            if (File.Exists(channelInfoFrom))
             {
                 // Overwrites the channel_info.xml shipped in the package with the user's old copy.
-                File.Copy(fileyk, filefure,true);
+                File.Copy(channelInfoFrom, channelInfoTo,true);
             }
 
 
@@ -751,8 +751,8 @@ new System.Diagnostics.ProcessStartInfo(path);
                 if (isExistUpdateJson )
                 {
                     string updateData = File.ReadAllText(updateJsonpath);
-                    var updateDataPlaform = JsonSerializer.Deserialize<UpdateFileData>(updateData);
-                    foreach (var item in updateDataPlaform.FileList)
+                    var updateFileData = JsonSerializer.Deserialize<UpdateFileData>(updateData);
+                    foreach (var item in updateFileData.FileList)
                     {
                         string sourceFilePath = Path.Combine(parentDir, item.SourceFilePath);
                         string destFilePath = Path.Combine(parentDir, item.DestFilePath);
@@ -1026,15 +1026,15 @@ new System.Diagnostics.ProcessStartInfo(path);
             Helps.OutPut("检测安装目录Installpath="+ Installpath + " 是否有进程运行");
             bool result = false;
             var allProcess = System.Diagnostics.Process.GetProcesses();
-            foreach (var Process in allProcess)
+            foreach (var process in allProcess)
             {
                 try
                 {
-                    if (Process.MainModule.FileName.Contains(Installpath + @"\"))
+                    if (process.MainModule.FileName.Contains(Installpath + @"\"))
                     {
-                        filePath = Process.MainModule.FileName;
-                        Helps.OutPut("杀死进程 Process=" + Process.MainModule.FileName);
-                        Process.Kill();
+                        filePath = process.MainModule.FileName;
+                        Helps.OutPut("杀死进程 Process=" + process.MainModule.FileName);
+                        process.Kill();
                         result = true;
                     }
                 }
