@@ -38,13 +38,9 @@ namespace CynoLix
 
         public static string GetExeVersion()
         {
-            string version = string.Empty;
-
             System.Diagnostics.Process proc = System.Diagnostics.Process.GetCurrentProcess();
             System.Diagnostics.FileVersionInfo fileVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(proc.MainModule.FileName);
-            version = fileVersion.ProductVersion;
-
-            return version;
+            return fileVersion.ProductVersion;
         }
 
         private static bool IsUnsafeCommandArgument(string value)
@@ -270,10 +266,9 @@ namespace CynoLix
         {
             try
             {
-                string version = string.Empty;
                 System.Diagnostics.Process proc = System.Diagnostics.Process.GetCurrentProcess();
                 System.Diagnostics.FileVersionInfo fileVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(proc.MainModule.FileName);
-                version = fileVersion.ProductVersion;
+                string version = fileVersion.ProductVersion;
 
                 var fromAddress = new MailAddress("bugreport@bugreport.example", "bugreport");
                 var toAddress = new MailAddress("bugreport@bugreport.example");

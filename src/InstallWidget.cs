@@ -517,7 +517,7 @@ namespace CynoLix
 
                 //创建快捷方式
 
-                string binPath = Path.Combine(this.showSelectBlock.Text, @"bin" + Path.DirectorySeparatorChar);
+                string binPath = Path.Combine(this.showSelectBlock.Text, BIN_NAME + Path.DirectorySeparatorChar);
                 var productPath = Path.Combine(binPath, @"Product.xml");
                 // Product.xml in bin marks a usable install; without it no shortcut, uninstall
                 // entry or autostart is written.
@@ -736,7 +736,7 @@ namespace CynoLix
         {
             // Launches happ.exe with bin as its working directory, matching the shortcut and
             // autostart command. The process exits whether or not the launch happened.
-            string binpath = this.showSelectBlock.Text + "\\bin\\";
+            string binpath = this.showSelectBlock.Text + "\\" + BIN_NAME + "\\";
             string processfilepath = binpath + HAPP_NAME;
             if (processfilepath.Length > 0 && File.Exists(processfilepath))
             {
@@ -773,7 +773,7 @@ namespace CynoLix
             this.InstallBar.Value = value;
             if (value >= 100)
             {
-                this.InstallProgressLab.Content = "安装完成" + 100.ToString() + "%";
+                this.InstallProgressLab.Content = "安装完成100%";
             }
             else
             {
@@ -840,7 +840,7 @@ namespace CynoLix
                 using var newSubKey = software.OpenSubKey(regPath, true);
                 newSubKey.SetValue("DisplayName", Keyname);
                 newSubKey.SetValue("DisplayVersion", Helps.GetExeVersion());
-                newSubKey.SetValue("DisplayIcon", System.IO.Path.Combine(binPath, @"happ.exe"));
+                newSubKey.SetValue("DisplayIcon", System.IO.Path.Combine(binPath, HAPP_NAME));
                 newSubKey.SetValue("InstallLocation", this.showSelectBlock.Text);
                 newSubKey.SetValue("Publisher", PublisherName);
                 newSubKey.SetValue("UninstallString", CommandLine);

@@ -324,7 +324,7 @@ namespace CynoLix
             }
             catch (Exception ex)
             {
-                Helps.OutPut(ex.ToString() ?? "");
+                Helps.OutPut(ex.ToString());
             }
 
             return result;

@@ -16,11 +16,11 @@ namespace CynoLix
                 ShutdownMode = System.Windows.ShutdownMode.OnMainWindowClose
             };
             //声明捕获全局异常事件
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             // 捕获非UI线程异常
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(Program.FinalHandlerFromUnUIThread);
+            AppDomain.CurrentDomain.UnhandledException += FinalHandlerFromUnUIThread;
             // 捕获UI线程异常
-            Application.Current.DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(Program.FinalHandler);
+            Application.Current.DispatcherUnhandledException += FinalHandler;
             Window mainWindow = new System.Windows.Window
             {
                 Topmost = true,

@@ -119,7 +119,7 @@ namespace CynoLix
 
             _cmdArgs = new CommandLineArgs(args);
             // _updateTimer must already be constructed before InitData runs.
-            _updateTimer.Elapsed += new ElapsedEventHandler(UpdateTimer_Elapsed);
+            _updateTimer.Elapsed += UpdateTimer_Elapsed;
             _userBinDir = _cmdArgs["UserBinDir"];
             // The install folder is the parent of UserBinDir, and transaction is next to bin. For
             // example, C:\App\bin gives C:\App\transaction.
@@ -221,7 +221,7 @@ namespace CynoLix
             image.SetResourceReference(Image.SourceProperty, "DrawingGroup.Updateing");
 
             _closeBtn = MakeCloseButton("DrawingGroup.CloseBtn");
-            _closeBtn.Click += new RoutedEventHandler(CloseBtn_Click);
+            _closeBtn.Click += CloseBtn_Click;
 
             titleBar.SetBackgroundKey("PrivotecWindow.TitleBackground");
             titleBar.AddChild(image);
@@ -360,7 +360,7 @@ namespace CynoLix
             stackPanel.AddChild(downBtn);
             contnt.Children.Add(stackPanel);
             item.Content = contnt;
-            downBtn.Click += new RoutedEventHandler(WebBtn_Click);
+            downBtn.Click += WebBtn_Click;
 
             return item;
         }
@@ -409,7 +409,7 @@ namespace CynoLix
             stackPanel.AddChild(reStartBtn);
             contnt.Children.Add(stackPanel);
             item.Content = contnt;
-            reStartBtn.Click += new RoutedEventHandler(RestartBtn_Click);
+            reStartBtn.Click += RestartBtn_Click;
 
             return item;
         }
@@ -783,7 +783,7 @@ new System.Diagnostics.ProcessStartInfo(path);
             }
             catch (Exception ex)
             {
-                Helps.OutPut(ex.ToString()??"");
+                Helps.OutPut(ex.ToString());
             }
 
             return result;
@@ -999,7 +999,7 @@ new System.Diagnostics.ProcessStartInfo(path);
             _updateProgressBar.Value = value;
             if (value >= 100)
             {
-                _updateProgressLab.Text = "更新完成"+100.ToString() + "%";
+                _updateProgressLab.Text = "更新完成100%";
             }
             else
             {
