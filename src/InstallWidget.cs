@@ -163,14 +163,14 @@ namespace CynoLix
             MainTab.Items.Add(this.MakeWelcomeLayout());
             MainTab.Items.Add(this.MakeInstallLayout());
             MainTab.Items.Add(this.MakeFinishLayout());
-            TabControlExtension.HideHeader(MainTab);
+            MainTab.HideHeader();
             MainGrid.Children.Add(MainTab);
             var mainDockPanel = new DockPanel();
-            UserControlExtension.SetBackgroundKey(this, BrushKeys.Window);
+            this.SetBackgroundKey(BrushKeys.Window);
             this.FontSize = 12;
-            DockPanelExtension.AddChild(mainDockPanel, MakeTitle("安装 " + ProductInfo.Current.ProductName + " " + Helps.GetExeVersion()), Dock.Top);
-            DockPanelExtension.AddChild(mainDockPanel, MakeImage(), Dock.Top);
-            DockPanelExtension.AddChild(mainDockPanel, MainGrid, Dock.Top);
+            mainDockPanel.AddChild(MakeTitle("安装 " + ProductInfo.Current.ProductName + " " + Helps.GetExeVersion()), Dock.Top);
+            mainDockPanel.AddChild(MakeImage(), Dock.Top);
+            mainDockPanel.AddChild(MainGrid, Dock.Top);
             this.Content = mainDockPanel;
             string autostart;
             bool autoStart;
@@ -216,9 +216,9 @@ namespace CynoLix
                 title.Text = installTitle;
             }
 
-            TextBlockExtension.SetForegroundKey(title, BrushKeys.Text);
-            DockPanelExtension.AddChild(mainDockPanel, title, Dock.Bottom);
-            DockPanelExtension.AddChild(mainDockPanel, image, Dock.Top);
+            title.SetForegroundKey(BrushKeys.Text);
+            mainDockPanel.AddChild(title, Dock.Bottom);
+            mainDockPanel.AddChild(image, Dock.Top);
             // BitmapImage needs an absolute URI here; the path comes from AppDomain.BaseDirectory,
             // which is absolute.
             var source = new System.Windows.Media.Imaging.BitmapImage(new Uri(filepath));
@@ -239,7 +239,7 @@ namespace CynoLix
         {
             TabItem item = new TabItem();
             var grid = new Grid();
-            GridExtension.SetBackgroundKey(grid, BrushKeys.Window);
+            grid.SetBackgroundKey(BrushKeys.Window);
             var checkdock = new DockPanel() { HorizontalAlignment = HorizontalAlignment.Stretch, Margin = new Thickness(0, 0, 16, 0) };
             checkdock.LastChildFill = false;
             CheckBox checkitem = new CheckBox() { IsChecked = true, Padding = new Thickness(8, 1, 0, 0), Content = "阅读并同意", Margin = new Thickness(0, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center, IsTabStop = false };
@@ -255,8 +255,8 @@ namespace CynoLix
             {
                 checkitem.Visibility = Visibility.Collapsed;
                 AgreementBlock.Visibility = Visibility.Collapsed;
-                DockPanelExtension.AddChild(checkdock, SelectBtn, Dock.Left);
-                DockPanelExtension.AddChild(checkdock, showSelectBlock, Dock.Left);
+                checkdock.AddChild(SelectBtn, Dock.Left);
+                checkdock.AddChild(showSelectBlock, Dock.Left);
                 checkdock.LastChildFill = true;
             }
             else
@@ -264,19 +264,19 @@ namespace CynoLix
                 // With the agreement row shown, the path text is squeezed to 100 units so all four
                 // controls fit in the 560-wide window.
                 showSelectBlock.Width = 100;
-                DockPanelExtension.AddChild(checkdock, checkitem, Dock.Left);
-                DockPanelExtension.AddChild(checkdock, AgreementBlock, Dock.Left);
-                DockPanelExtension.AddChild(checkdock, showSelectBlock, Dock.Right);
-                DockPanelExtension.AddChild(checkdock, SelectBtn, Dock.Right);
+                checkdock.AddChild(checkitem, Dock.Left);
+                checkdock.AddChild(AgreementBlock, Dock.Left);
+                checkdock.AddChild(showSelectBlock, Dock.Right);
+                checkdock.AddChild(SelectBtn, Dock.Right);
             }
 
             DockPanel rightactionPanel = new DockPanel() { LastChildFill = true, VerticalAlignment = VerticalAlignment.Bottom, Margin = new Thickness(16, 0, 0, 16) };
-            DockPanelExtension.AddChild(rightactionPanel, AutoStartCheck, Dock.Top);
-            DockPanelExtension.AddChild(rightactionPanel, checkdock, Dock.Top);
+            rightactionPanel.AddChild(AutoStartCheck, Dock.Top);
+            rightactionPanel.AddChild(checkdock, Dock.Top);
             grid.Children.Add(rightactionPanel);
 
             grid.Children.Add(InstallBtn);
-            UserControlExtension.SetForegroundKey(InstallBtn, BrushKeys.TextHighlight);
+            InstallBtn.SetForegroundKey(BrushKeys.TextHighlight);
             InstallBtn.Click += this.InstallBtn_ClickAsync;
 
             AgreementBlock.Text = ProductInfo.Current.ProductName + "软件许可协议";
@@ -711,7 +711,7 @@ namespace CynoLix
             grid.Children.Add(panel);
             grid.Children.Add(this.InstallBar);
             grid.Children.Add(this.InstallProgressLab);
-            GridExtension.SetBackgroundKey(grid, BrushKeys.Window);
+            grid.SetBackgroundKey(BrushKeys.Window);
             item.Content = grid;
             return item;
         }
@@ -726,7 +726,7 @@ namespace CynoLix
             OkButton okButton = new OkButton() { Width = 200, Height = 40, Content = "立即使用", HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Bottom, Margin = new Thickness(0, 0, 0, 70) };
             grid.Children.Add(okButton);
             okButton.Click += this.StartBtn_Click;
-            GridExtension.SetBackgroundKey(grid, BrushKeys.Window);
+            grid.SetBackgroundKey(BrushKeys.Window);
             okButton.FontSize = 18;
             item.Content = grid;
             return item;
@@ -860,7 +860,7 @@ namespace CynoLix
             img.SetResourceReference(System.Windows.Shapes.Path.FillProperty, BrushKeys.Text);
             img.SetResourceReference(System.Windows.Shapes.Path.DataProperty, drawkey);
             CloseButton closebtn = new CloseButton() { MinHeight = 30, MinWidth = 30, BorderThickness = new Thickness(0), Padding = new Thickness(0), Content = img };
-            UserControlExtension.SetFontSizeKey(closebtn, FontKeys.Bigger);
+            closebtn.SetFontSizeKey(FontKeys.Bigger);
             closebtn.SetResourceReference(FontFamilyProperty, FontKeys.SystemButton);
             if (drawkey == "DrawingGroup.CloseBtn")
             {
@@ -1061,12 +1061,12 @@ namespace CynoLix
             dockPanel.LastChildFill = false;
             Label titleLable = new Label() { Content = tip, Margin = new Thickness(2, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
             Image image = new Image() { Source = Helps.CreateIconImageSource(), Height = 24, Width = 24, Margin = new Thickness(4, 3, 8, 3) };
-            UserControlExtension.SetFontSizeKey(titleLable, FontKeys.Smaller);
-            DockPanelExtension.SetBackgroundKey(dockPanel, "PrivotecWindow.TitleBackground");
+            titleLable.SetFontSizeKey(FontKeys.Smaller);
+            dockPanel.SetBackgroundKey("PrivotecWindow.TitleBackground");
 
-            DockPanelExtension.AddChild(dockPanel, image, Dock.Left);
-            DockPanelExtension.AddChild(dockPanel, titleLable, Dock.Left);
-            DockPanelExtension.AddChild(dockPanel, CloseBtn, Dock.Right);
+            dockPanel.AddChild(image, Dock.Left);
+            dockPanel.AddChild(titleLable, Dock.Left);
+            dockPanel.AddChild(CloseBtn, Dock.Right);
             CloseBtn.Click += this.CloseBtn_Click;
 
             return dockPanel;
