@@ -21,7 +21,7 @@ namespace CynoLix
         }
     }
 
-    public static class UserControlExtension
+    public static class ControlExtension
     {
         public static void SetBackgroundKey(this Control control, string key)
         {

@@ -420,17 +420,17 @@ namespace CynoLix
             if (Directory.Exists(userTransactionDir) && Directory.Exists(cacheTradeDir))
             {
                 Helps.OutPut("备份交易程序:" + userTransactionDir + "***剪贴到***" + backupTradeDir);
-                bool renameTransactionResult = Helps.ShellExecute(userTransactionDir, backupTradeDir, FO_Func.FO_MOVE);
-                Helps.OutPut($"moveTransactionResult={renameTransactionResult}");
-                if (!renameTransactionResult)
+                bool moveTransactionResult = Helps.ShellExecute(userTransactionDir, backupTradeDir, FO_Func.FO_MOVE);
+                Helps.OutPut($"moveTransactionResult={moveTransactionResult}");
+                if (!moveTransactionResult)
                 {
                     Helps.OutPut("交易升级失败");
                     return false;
                 }
                 Helps.OutPut("剪切交易:" + cacheTradeDir + "***剪贴到***" + userTransactionDir);
-                bool renamehTransactionResult = Helps.ShellExecute(cacheTradeDir, userTransactionDir, FO_Func.FO_MOVE);
-                Helps.OutPut($"movehTransactionResult={renamehTransactionResult}");
-                if (!renamehTransactionResult)
+                bool hsetupTransactionResult = Helps.ShellExecute(cacheTradeDir, userTransactionDir, FO_Func.FO_MOVE);
+                Helps.OutPut($"movehTransactionResult={hsetupTransactionResult}");
+                if (!hsetupTransactionResult)
                 {
                     Helps.OutPut("交易升级失败");
                     return false;
