@@ -266,9 +266,7 @@ namespace CynoLix
         {
             try
             {
-                System.Diagnostics.Process proc = System.Diagnostics.Process.GetCurrentProcess();
-                System.Diagnostics.FileVersionInfo fileVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(proc.MainModule.FileName);
-                string version = fileVersion.ProductVersion;
+                string version = GetExeVersion();
 
                 var fromAddress = new MailAddress("bugreport@bugreport.example", "bugreport");
                 var toAddress = new MailAddress("bugreport@bugreport.example");
